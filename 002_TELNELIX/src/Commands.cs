@@ -110,7 +110,7 @@ namespace TELNELIX
             {
                 using (sel)
                 {
-                    EntityListManager.InitInstance(doc, sel.GetObjectIds(), createMrui: true);
+                    EntityListManager.InitInstance(doc, sel.GetObjectIds(), showMessages: true);
                 }
             }
             else
@@ -122,7 +122,7 @@ namespace TELNELIX
         [CommandMethod(TORNENOR_SARASAS_CMD_NAME, Autodesk.AutoCAD.Runtime.CommandFlags.UsePickSet)]
         public static void TORNENOR_SARASAS() => InvokeCommandImplementation(_logger, doc =>
         {
-            EntityListManager.InitInstance(doc, null, createMrui: true);
+            EntityListManager.InitInstance(doc, null, showMessages: true);
             return true;
         });
 
@@ -132,7 +132,7 @@ namespace TELNELIX
             var instance = EntityListManager.GetInstance(doc);
             if (instance == null) return true;
 
-            instance.MoveToFront(zoom: true);
+            instance.MoveToFront(printPos: true);
             instance.ZoomCurrent();
             return true;
         });

@@ -234,14 +234,14 @@ namespace TELNELIX
                     case Poly2dType.SimplePoly: {
                         poly.Straighten();
                     } break;
-                    case Poly2dType.FitCurve: {
+                    case Poly2dType.FitCurvePoly: {
                         // Straightening first removes any spline or fit vertices, so the curve fit
                         // starts from the plain vertices.
                         poly.Straighten();
                         poly.CurveFit();
                     } break;
-                    case Poly2dType.QuadSplineCurve:
-                    case Poly2dType.CubicSplineCurve: {
+                    case Poly2dType.QuadSplinePoly:
+                    case Poly2dType.CubicSplinePoly: {
                         // Splinesegs from the drawing sets how many segments approximate each
                         // spline span.
                         poly.SplineFit(fitSmooth, ent.Database.Splinesegs);
@@ -255,11 +255,11 @@ namespace TELNELIX
                     case Poly2dType.SimplePoly: {
                         poly.Straighten();
                     } break;
-                    case Poly2dType.QuadSplineCurve: {
-                        poly.SplineFit(Poly3dType.QuadSplineCurve, ent.Database.Splinesegs);
+                    case Poly2dType.QuadSplinePoly: {
+                        poly.SplineFit(Poly3dType.QuadSplinePoly, ent.Database.Splinesegs);
                     } break;
-                    case Poly2dType.CubicSplineCurve: {
-                        poly.SplineFit(Poly3dType.CubicSplineCurve, ent.Database.Splinesegs);
+                    case Poly2dType.CubicSplinePoly: {
+                        poly.SplineFit(Poly3dType.CubicSplinePoly, ent.Database.Splinesegs);
                     } break;
                     default: {
                         throw new ArgumentException("Polyline3d does not support PolyType \"" + fitSmooth.ToString() + "\"", "fitSmooth");

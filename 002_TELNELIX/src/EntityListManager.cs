@@ -199,7 +199,7 @@ namespace TELNELIX
                         return;
                     }
 
-                    _doc.Editor.ZoomTo(ext.Value, maxZoom: _gcfg.ObjectListManagerMaxZoom.Value, zoomScale: _gcfg.ObjectListManagerZoomScale.Value);
+                    _doc.Editor.ZoomTo(ext.Value, minSize: _gcfg.ObjectListManagerMaxZoom.Value, scale: _gcfg.ObjectListManagerZoomScale.Value);
                     t.Commit();
                 }
             }

@@ -158,7 +158,7 @@ namespace TELNELIX.Configuration
                     kwOptions.Add("2 Nurodyti naują");
                 }
 
-                var kwResult = PromptKeyword(_ed, message, kwOptions, ref _lastKWOption);
+                var kwResult = AcadUtils.PromptKeyword(_ed, message, kwOptions, ref _lastKWOption);
 
                 if (!kwResult.HasValue)
                     return null;
@@ -264,7 +264,7 @@ namespace TELNELIX.Configuration
                 // All other exceptions are shown to the user and logged.
                 if (!(ex is ReaderException && ex.Message.StartsWith("No members are mapped for type")))
                 {
-                    PrintErrorAndLogException(ed.Document, $"Klaida skaitant konfigūracijos failą \"{filePath}\"", ConfigReader<TConfig, TRecord, TConfigValidator>._logger, ex);
+                    AcadUtils.PrintErrorAndLogException(ed.Document, $"Klaida skaitant konfigūracijos failą \"{filePath}\"", ConfigReader<TConfig, TRecord, TConfigValidator>._logger, ex);
                 }
             }
             finally

@@ -61,7 +61,7 @@ namespace TELNELIX.Configuration
         {
             foreach (var error in Errors)
             {
-                WriteLine(Editor, error);
+                AcadUtils.WriteLine(Editor, error);
                 _logger.Info(error);
             }
         }

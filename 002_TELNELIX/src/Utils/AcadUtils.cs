@@ -638,6 +638,38 @@ namespace TELNELIX.Utils
             }
         }
 
+        /// <summary>
+        /// ObjectId.Null when the drawing has no block of that name.
+        /// </summary>
+        public static ObjectId GetBlockTableRecordId(this Database db, string blockName)
+        {
+            return GetSymbolTableRecord(db.BlockTableId, blockName);
+        }
+
+        /// <summary>
+        /// AcSaveAsType values of the DWG formats that the host's options offer for saving.
+        /// </summary>
+        private static readonly Dictionary<int, DwgVersion> _dwgVersionsBySaveAsType = new Dictionary<int, DwgVersion>
+        {
+            { 12, DwgVersion.AC1015 },
+            { 24, DwgVersion.AC1800 },
+            { 36, DwgVersion.AC1021 },
+            { 48, DwgVersion.AC1024 },
+            { 60, DwgVersion.AC1027 },
+            { 64, DwgVersion.AC1032 },
+        };
+
+        /// <summary>
+        /// The DWG format chosen in the host's options (Open and Save, "Save as"); any other
+        /// choice, such as DXF, gives the current format.
+        /// </summary>
+        public static DwgVersion GetDwgSaveVersionFromAutocadOptions()
+        {
+            var saveAsType = (int)Autodesk.AutoCAD.ApplicationServices.Application.Preferences.OpenSave.SaveAsType;
+            return _dwgVersionsBySaveAsType.TryGetValue(saveAsType, out DwgVersion version)
+                ? version : DwgVersion.Current;
+        }
+
         public static void AppendToBlockTableRecord(this Entity entity, ObjectId btrId)
         {
             // Needs an open top transaction. The block record is opened for write inside that

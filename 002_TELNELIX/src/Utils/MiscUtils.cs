@@ -36,7 +36,7 @@ namespace TELNELIX.Utils
             }
         }
 
-        public static bool TryParse( string s, out double result )
+        public static bool TryParse( this string s, out double result )
         {
             // Every comma becomes a point first, so "3,5" and "3.5" both give 3.5. A null s throws
             // instead of returning false.

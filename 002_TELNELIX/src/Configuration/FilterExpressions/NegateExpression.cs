@@ -36,7 +36,9 @@ namespace TELNELIX.Configuration.FilterExpressions
 
         public string Serialize(Func<T, string> operandSerializer)
         {
-            return "[^" + _exToNegate.Serialize(operandSerializer) + "]";
+            // A negated range reads "[^a-b]", so the range's own brackets are left out.
+            var negated = _exToNegate.Serialize(operandSerializer);
+            return "[^" + (_exToNegate is RangeExpression<T> ? negated.Substring(1, negated.Length - 2) : negated) + "]";
         }
     }
 }

@@ -39,7 +39,7 @@ namespace TELNELIX.Configuration.TypeConversion
             {
                 return v;
             }
-            throw new TypeConverterException(this, memberMapData, text, row.Context);
+            throw new TypeConverterException(this, memberMapData, text, row?.Context);
         }
 
         public string ConvertToString(object value, IWriterRow row, MemberMapData memberMapData)

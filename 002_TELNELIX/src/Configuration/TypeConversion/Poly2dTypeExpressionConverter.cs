@@ -3,6 +3,7 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
 using System;
+using TELNELIX.Configuration.FilterExpressions;
 
 namespace TELNELIX.Configuration.TypeConversion
 {

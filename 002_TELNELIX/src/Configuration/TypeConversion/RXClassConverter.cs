@@ -42,8 +42,8 @@ namespace TELNELIX.Configuration.TypeConversion
     /// Private so the only unrestricted instance is ArrayConverterInstance, which accepts every
     /// mapped class.
     /// </summary>
-    private RXClassConverter() : base(_classMap, _inverseClassMap) { }
-    public RXClassConverter(ICollection<RXClass> allowedValues) : base(_classMap, allowedValues) { }
+    private RXClassConverter() : base(_classMap, _inverseClassMap, true) { }
+    public RXClassConverter(ICollection<RXClass> allowedValues) : base(_classMap, allowedValues, false) { }
 
     protected override bool Convert(object value, Type targetType, out object result)
     {
