@@ -48,7 +48,11 @@ namespace TELNELIX.Deployment
                 // The bundled config overwrites the user's copy when the copy is missing or older,
                 // so local edits are lost when a newer default ships.
                 if (!currentUserConfigDir.Exists || currentUserConfigDir.LastWriteTime < defaultConfigDir.LastWriteTime)
+                {
+                    // A new user has no AppData\TELNELIX folder yet.
+                    currentUserConfigDir.Directory.Create();
                     defaultConfigDir.CopyTo(currentUserConfigDir.FullName, true);
+                }
 
                 result = true;
             }
