@@ -86,7 +86,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 case null: return null;
                 case ObjectId id: return Entity.NameOf(id);
                 case double d: return d.ToString("R", CultureInfo.InvariantCulture);
-                case List<Point3d> points: return string.Join(" ", points);
+                case List<Point3d> points: return points.Count == 0 ? null : string.Join(" ", points);
                 default: return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
         }

@@ -73,14 +73,12 @@ namespace Autodesk.AutoCAD.Geometry
 
         public bool IsZeroLength() => Length < 1e-10;
 
-        public Vector3d GetNormal() => this * (1 / Length);
+        public Vector3d GetNormal() => new Vector3d(X / Length, Y / Length, Z / Length);
 
         public Vector3d CrossProduct(Vector3d v) =>
             new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
 
         public static Vector3d operator -(Vector3d v) => new Vector3d(-v.X, -v.Y, -v.Z);
-
-        public static Vector3d operator *(Vector3d v, double f) => new Vector3d(v.X * f, v.Y * f, v.Z * f);
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
     }
