@@ -47,7 +47,14 @@ namespace TELNELIX.Tests
         {
             var path = Path.GetTempFileName();
             File.WriteAllLines(path, lines);
-            return Application.DocumentManager.Open(path, false);
+            try
+            {
+                return Application.DocumentManager.Open(path, false);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         /// <summary>
