@@ -29,6 +29,8 @@ namespace TELNELIX.Tests
         [InlineData("{[^10-20]}", 9.9, 15)]
         [InlineData("{[^5]}", 6, 5)]
         [InlineData("{1|[10-20]}", 15, 5)]
+        [InlineData("{[-5--3]}", -4, -2)]
+        [InlineData("{[^-5]}", 5, -5)]
         public void NumberFormsPassTheirValues(string text, double passing, double failing)
         {
             var ex = Numbers(text);

@@ -49,8 +49,9 @@ namespace TELNELIX.Configuration.FilterExpressions
                 exStr = exStr.Substring(1, exStr.Length - 1);
             }
 
-            // The regex is greedy and splits at the last '-', so "[-5-3]" gives the bounds "-5"
-            // and "3", while "[1--3]" gives "1-" and "3".
+            // The regex splits at the first '-' past the first character that follows no exponent 'E',
+            // so "[-5--3]" gives the bounds "-5" and "-3", "[1E-05-3]" gives "1E-05" and "3", and
+            // "[^-5]" is no range.
             var rangeMatches = rangeRegex.Matches(exStr);
             if (rangeMatches.Count == 1)
             {
@@ -85,6 +86,6 @@ namespace TELNELIX.Configuration.FilterExpressions
             return null;
         }
 
-        private static Regex rangeRegex = new Regex("^(.*)-(.*)$");
+        private static Regex rangeRegex = new Regex("^(.+?)(?<![eE])-(.*)$");
     }
 }
