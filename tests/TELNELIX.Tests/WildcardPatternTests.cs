@@ -23,6 +23,7 @@ namespace TELNELIX.Tests
         [InlineData("L{[0-9]}", "L5", "LX")]
         [InlineData("{A%|B_}", "Axyz", "Bxy")]
         [InlineData("a.{%}", "a.b", "axb")]
+        [InlineData(@"{A%\_}", "AB_", "ABC")]
         public void FormsMatchWholeValuesIgnoringCase(string text, string matching, string notMatching)
         {
             var pattern = Compiled(text);

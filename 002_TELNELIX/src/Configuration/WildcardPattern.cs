@@ -71,6 +71,8 @@ namespace TELNELIX.Configuration
 
         private static readonly Regex _wildcardsEx = new Regex(@"((?<!\\)%)|((?<!\\)_)|((?<!\\)\[(.*?)(?<!\\)\])");
 
+        private static readonly Regex _escapedCharEx = new Regex(@"\\([%_\[\]|{}])");
+
         /// <summary>
         /// Inside a [..] group these are regex syntax, so they are never reported as invalid
         /// literals.
@@ -122,11 +124,11 @@ namespace TELNELIX.Configuration
 
                 // Text outside braces is escaped literally; e.g. "A{%_}B" gives ^A.*.B$ and
                 // matching ignores case.
-                string compiled = $"^{CompileMatches(_sourcePattern, matches, (subpatternMatch) => {
+                string compiled = CompileMatches(_sourcePattern, matches, (subpatternMatch) => {
 
                         var subpattern = GetGroup(subpatternMatch, 2);
 
-                        return ValidateAndCompileSubpattern(subpattern, _errors); } )}$";
+                        return ValidateAndCompileSubpattern(subpattern, _errors); } );
 
                 _hasWildcards = matches.Any();
 
@@ -139,7 +141,7 @@ namespace TELNELIX.Configuration
                 // are not empty.
                 if (compiled != null)
                 {
-                    _compiledPattern = new Regex(compiled, RegexOptions.IgnoreCase);
+                    _compiledPattern = new Regex($"^{compiled}$", RegexOptions.IgnoreCase);
                 }
             }
 
@@ -245,6 +247,8 @@ namespace TELNELIX.Configuration
 
         private string ValidateAndEscapeLiteral(string literal)
         {
+            // An escaped wildcard character stands for itself, so its backslash is dropped.
+            literal = _escapedCharEx.Replace(literal, "$1");
             ValidateLiteral(literal);
             return Regex.Escape(literal);
         }
