@@ -43,24 +43,25 @@ namespace TELNELIX.Configuration.TextConfiguration
         int rowNumber = 1;
         while (true)
         {
-          // Trim runs before comment removal, so a trailing comment can leave spaces before "//"
-          // inside the value.
+          // Trim runs before comment removal; the spaces that a trailing comment leaves are
+          // trimmed off the value below.
           var cLine = sr.ReadLine()?.Trim();
           if(cLine == null) { break; }
           //ignore comments
           var commentStart = cLine.IndexOf("//");
           // Everything after "//" is dropped, including "//" inside a value.
           if(commentStart > -1) { cLine = cLine.Substring(0, commentStart); }
+          // A blank or comment-only line is skipped, and still counts for the row numbers.
+          if(cLine.Length == 0) { rowNumber++; continue; }
           //get key/value pair
           var splitIndex = cLine.IndexOf('=');
-          // A blank or comment-only line has no '=' and is reported as an error too.
           if(splitIndex < 0) { _validator.AddRowError(rowNumber, " nėra parametrą nuo reikšmės skiriančio simbolio \"=\"."); }
           else if(splitIndex == 0) { _validator.AddRowError(rowNumber, ", prieš simbolį \"=\" nėra parametro pavadinimo."); }
           else
           {
             // The split is at the first '=', so the value may itself contain '='. Keys and values
-            // are not trimmed around '='.
-            prmnKVPs.Add(new KeyValuePairAtRow(cLine.Substring(0, splitIndex), cLine.Substring(splitIndex + 1), rowNumber));
+            // are trimmed around '='.
+            prmnKVPs.Add(new KeyValuePairAtRow(cLine.Substring(0, splitIndex).Trim(), cLine.Substring(splitIndex + 1).Trim(), rowNumber));
           }
           rowNumber++;
         }
