@@ -198,9 +198,14 @@ namespace TELNELIX.DrawingValidation
                             ? ", patikrinkite ar jis nėra atidarytas" : string.Empty),
                             _logger, ex);
 
+                        // A null database means the file is already saved and only reopening it
+                        // failed, so the export goes on.
+                        if (targetDb == null) break;
+
                         expPath = PromptExportPath();
                         if (expPath == null)
                         {
+                            targetDb.Dispose();
                             _logger.Info(AcadUtils.FormatCommandCancelledMsg(_doc));
                             return;
                         }
