@@ -115,13 +115,14 @@ namespace TELNELIX.Utils
                     continue;
                 }
                 int iComma = indexOfComma + 1;
-                // Skips lines that end at the comma. The alias lookup uses the dictionary's
-                // comparer.
-                if ( iComma > pgpLine.Length - 1 || !aliases.ContainsKey( alias ) )
+                // Skips lines that end at the comma. The alias lookup ignores case, as in
+                // AddMissingAliases.
+                var key = aliases.Keys.FirstOrDefault( k => string.Equals( k, alias, StringComparison.OrdinalIgnoreCase ) );
+                if ( iComma > pgpLine.Length - 1 || key == null )
                 {
                     continue;
                 }
-                string value = aliases[alias];
+                string value = aliases[key];
                 // Matches the command anywhere after the comma, ignoring case.
                 if ( pgpLine.IndexOf( value, iComma, StringComparison.OrdinalIgnoreCase ) <= -1 )
                 {
