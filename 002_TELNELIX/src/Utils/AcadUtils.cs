@@ -550,7 +550,7 @@ namespace TELNELIX.Utils
             else
             {
                 // Requires an active top transaction, which takes ownership of the new record.
-                // Errors from setting the name are ignored, and the record is still added.
+                // An error from setting the name is passed on, and the record is not added.
                 var record = Activator.CreateInstance<T>();
                 try
                 {
@@ -558,6 +558,8 @@ namespace TELNELIX.Utils
                 }
                 catch (System.Exception)
                 {
+                    record.Dispose();
+                    throw;
                 }
                 // The table was opened for read for the lookup, so it is upgraded to write only
                 // when a record must be added.
