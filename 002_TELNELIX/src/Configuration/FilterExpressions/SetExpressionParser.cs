@@ -49,9 +49,9 @@ namespace TELNELIX.Configuration.FilterExpressions
                 exStr = exStr.Substring(1, exStr.Length - 1);
             }
 
-            // The regex splits at the first '-' past the first character that follows no exponent 'E',
-            // so "[-5--3]" gives the bounds "-5" and "-3", "[1E-05-3]" gives "1E-05" and "3", and
-            // "[^-5]" is no range.
+            // The regex splits at the first '-' that is not the first character and does not follow
+            // an exponent 'E', so "[-5--3]" gives the bounds "-5" and "-3", "[1E-05-3]" gives
+            // "1E-05" and "3", and "[^-5]" is no range.
             var rangeMatches = rangeRegex.Matches(exStr);
             if (rangeMatches.Count == 1)
             {
