@@ -13,8 +13,8 @@ namespace TelvoLio
         /// Параметры командной строки. Параметров должно быть один либо два.
         /// </param>
         /// <remarks>
-        /// В параметрах указывается версия AutoCAD,
-        /// под которой нужно установить плагин. После версии AutoCAD указывается 1, если надо запустить создание ActiveSetup-файла. 
+        /// В параметрах указывается этап установки:
+        /// 0 - установка, 1 - удаление. После этапа указывается 1, если надо запустить создание ActiveSetup-файла. 
         /// </remarks>
         private static void Main(string[] args)
         {
@@ -27,35 +27,35 @@ namespace TelvoLio
             }
 
             //Параметры обрабатываются
-            int acadver;
-            if (!Int32.TryParse(args[0], out acadver))
+            int setupStage;
+            if (!Int32.TryParse(args[0], out setupStage))
             {
-                // A non-integer version also exits silently without installing.
+                // A non-integer stage also exits silently without installing.
                 return;
             }
 
-            bool suasetup = false;
+            bool setUpActiveSetup = false;
             if (args.Length > 1)
             {
                 // Only the exact string "1" enables the per-user setup entry; any other second
                 // argument is silently ignored.
                 if (args[1] == "1")
                 {
-                    suasetup = true;
+                    setUpActiveSetup = true;
                 }
             }
 
             //Путь к запускаемой сборке определяется
             string pathtoassembly = null;
             // Without the flag the path stays null and is passed on as null.
-            if (suasetup)
+            if (setUpActiveSetup)
             {
                 pathtoassembly = Assembly.GetExecutingAssembly().Location;
             }
 
             //Выполняется установка
             TELNELIX.ExtensionBase.SetUpAssemblyResolution();
-            TELNELIX.Deployment.DeploymentHelper.TryToSetUpForCurrentUserAndTryToSetUpActiveSetup(acadver, pathtoassembly);
+            TELNELIX.Deployment.DeploymentHelper.TryToSetUpForCurrentUserAndTryToSetUpActiveSetup(setupStage, pathtoassembly);
         }
         #endregion //Главный метод
     }
