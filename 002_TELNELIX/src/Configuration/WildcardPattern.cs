@@ -257,9 +257,9 @@ namespace TELNELIX.Configuration
         {
             if (_invalidLiteralsInPattern != null)
             {
-                foreach (var invalidLiteralInvalid in literal.Where(c => (exceptSymbols == null || !exceptSymbols.Contains(c)) && _invalidLiteralsInPattern.Contains(c)))
+                foreach (var invalidLiteral in literal.Where(c => (exceptSymbols == null || !exceptSymbols.Contains(c)) && _invalidLiteralsInPattern.Contains(c)))
                 {
-                    _invalidLiteralsDetected.Add(invalidLiteralInvalid);
+                    _invalidLiteralsDetected.Add(invalidLiteral);
                 }
             }
         }

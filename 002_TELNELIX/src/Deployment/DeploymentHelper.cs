@@ -42,16 +42,16 @@ namespace TELNELIX.Deployment
             bool result;
             try
             {
-                var currentUserConfigDir = new FileInfo(TextConfigReader.Instance.DefaultConfigPath);
-                var defaultConfigDir = new FileInfo(Path.Combine(ExtensionBase.ContentsDir, TextConfigReader.Instance.DefaultConfigFileName));
+                var currentUserConfigFile = new FileInfo(TextConfigReader.Instance.DefaultConfigPath);
+                var defaultConfigFile = new FileInfo(Path.Combine(ExtensionBase.ContentsDir, TextConfigReader.Instance.DefaultConfigFileName));
 
                 // The bundled config overwrites the user's copy when the copy is missing or older,
                 // so local edits are lost when a newer default ships.
-                if (!currentUserConfigDir.Exists || currentUserConfigDir.LastWriteTime < defaultConfigDir.LastWriteTime)
+                if (!currentUserConfigFile.Exists || currentUserConfigFile.LastWriteTime < defaultConfigFile.LastWriteTime)
                 {
                     // A new user has no AppData\TELNELIX folder yet.
-                    currentUserConfigDir.Directory.Create();
-                    defaultConfigDir.CopyTo(currentUserConfigDir.FullName, true);
+                    currentUserConfigFile.Directory.Create();
+                    defaultConfigFile.CopyTo(currentUserConfigFile.FullName, true);
                 }
 
                 result = true;

@@ -132,8 +132,8 @@ namespace TELNELIX.DrawingConversion
                     // SetMlineStyle gets this converter because a style change may need
                     // ReplaceMline, which swaps in a new entity.
                     if (ent.Id.ObjectClass == AcadUtils.MlineClass && !string.IsNullOrWhiteSpace(rule.ToMlineStyle) &&
-                        !ent.SetMlineStyle(this, rule.ToMlineStyle, out string mltextStyleError))
-                        ConversionErrors.Add(mltextStyleError);
+                        !ent.SetMlineStyle(this, rule.ToMlineStyle, out string mlineStyleError))
+                        ConversionErrors.Add(mlineStyleError);
 
                     if (rule.ToMlineJustification.HasValue && ent.Id.ObjectClass == AcadUtils.MlineClass)
                         ent.SetMlineJustification(rule.ToMlineJustification.Value);

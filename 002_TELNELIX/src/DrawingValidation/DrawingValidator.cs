@@ -227,8 +227,8 @@ namespace TELNELIX.DrawingValidation
 
                             if (map.IsCloned)
                             {
-                                var entInCopypath = (Entity)map.Key.GetObject(OpenMode.ForWrite, false, true);
-                                entInCopypath.Erase();
+                                var sourceEnt = (Entity)map.Key.GetObject(OpenMode.ForWrite, false, true);
+                                sourceEnt.Erase();
                             }
                         }
 

@@ -128,15 +128,15 @@ namespace TELNELIX.Utils
             var indexOfSpace = result.StringResult.IndexOf(' ');
             // Only the text before the first space is parsed: "1 Taip" gives 1, and a keyword with
             // no space is parsed whole.
-            var showSelectionResult = int.Parse(indexOfSpace > -1
+            var selectionNumber = int.Parse(indexOfSpace > -1
                 ? result.StringResult.Substring(0, indexOfSpace)
                 : result.StringResult);
             // The chosen keyword is written back so the next call offers it as the default. This
             // enumerates keywords a second time, so the sequence must yield the same items in the
             // same order each time.
-            defaultKeyword = keywords.ElementAt(showSelectionResult - 1);
+            defaultKeyword = keywords.ElementAt(selectionNumber - 1);
 
-            return showSelectionResult;
+            return selectionNumber;
         }
 
         /// <summary>

@@ -39,29 +39,29 @@ namespace TELNELIX.Configuration.TextConfiguration
       using (var sr = new StreamReader(fs, System.Text.Encoding.UTF8))
       {
         //read raw lines
-        var prmnKVPs = new List<KeyValuePairAtRow>();
+        var keyValuePairs = new List<KeyValuePairAtRow>();
         int rowNumber = 1;
         while (true)
         {
           // Trim runs before comment removal; the spaces that a trailing comment leaves are
           // trimmed off the value below.
-          var cLine = sr.ReadLine()?.Trim();
-          if(cLine == null) { break; }
+          var line = sr.ReadLine()?.Trim();
+          if(line == null) { break; }
           //ignore comments
-          var commentStart = cLine.IndexOf("//");
+          var commentStart = line.IndexOf("//");
           // Everything after "//" is dropped, including "//" inside a value.
-          if(commentStart > -1) { cLine = cLine.Substring(0, commentStart); }
+          if(commentStart > -1) { line = line.Substring(0, commentStart); }
           // A blank or comment-only line is skipped, and still counts for the row numbers.
-          if(cLine.Length == 0) { rowNumber++; continue; }
+          if(line.Length == 0) { rowNumber++; continue; }
           //get key/value pair
-          var splitIndex = cLine.IndexOf('=');
+          var splitIndex = line.IndexOf('=');
           if(splitIndex < 0) { _validator.AddRowError(rowNumber, " nėra parametrą nuo reikšmės skiriančio simbolio \"=\"."); }
           else if(splitIndex == 0) { _validator.AddRowError(rowNumber, ", prieš simbolį \"=\" nėra parametro pavadinimo."); }
           else
           {
             // The split is at the first '=', so the value may itself contain '='. Keys and values
             // are trimmed around '='.
-            prmnKVPs.Add(new KeyValuePairAtRow(cLine.Substring(0, splitIndex).Trim(), cLine.Substring(splitIndex + 1).Trim(), rowNumber));
+            keyValuePairs.Add(new KeyValuePairAtRow(line.Substring(0, splitIndex).Trim(), line.Substring(splitIndex + 1).Trim(), rowNumber));
           }
           rowNumber++;
         }
@@ -70,14 +70,14 @@ namespace TELNELIX.Configuration.TextConfiguration
         if (_validator.Errors.Any()) { ret = null; return; }
 
         // Null means duplicate, unknown or missing keys; those errors are already recorded.
-        var valsByKey = _validator.ValidateKeys(prmnKVPs);
+        var valsByKey = _validator.ValidateKeys(keyValuePairs);
         if (valsByKey == null) { ret = null; return; }
 
         var cfg = ret;
         #region SET VALUES
         SetValFromDict(valsByKey, GlobalConfig.DrawingValidatorDefaultConfigKey, null, false, (string val) => cfg.DrawingValidatorDefaultConfig = val);
         SetValFromDict(valsByKey, GlobalConfig.DrawingValidatorObjectClassFilterKey,
-          TypeConversion.RXClassConverter.ArrayConverterInstance, false,
+          RXClassConverter.ArrayConverterInstance, false,
           (RXClass[] val) => cfg.DrawingValidatorObjectClassFilter = val);
         SetValFromDict(valsByKey, GlobalConfig.DrawingValidatorMLJustificationFilterKey,
           MlineJustificationsConverter.Instance, false,
@@ -103,7 +103,7 @@ namespace TELNELIX.Configuration.TextConfiguration
         SetValFromDict(valsByKey, GlobalConfig.DrawingConverterDefaultConfigKey, null, false,
           (string val) => cfg.DrawingConverterDefaultConfig = val);
         SetValFromDict(valsByKey, GlobalConfig.DrawingConverterObjectClassFilterKey,
-          TypeConversion.RXClassConverter.ArrayConverterInstance, false,
+          RXClassConverter.ArrayConverterInstance, false,
           (RXClass[] val) => cfg.DrawingConverterObjectClassFilter = val);
         SetValFromDict(valsByKey, GlobalConfig.DrawingConverterMLJustificationFilterKey,
           MlineJustificationsConverter.Instance, false,

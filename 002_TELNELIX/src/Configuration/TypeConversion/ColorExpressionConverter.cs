@@ -18,7 +18,7 @@ namespace TELNELIX.Configuration.TypeConversion
     /// </summary>
     public class ColorExpressionConverter : ITypeConverter
     {
-        public static GenericComparer<Color> CoolorComparer = new GenericComparer<Color>((c0, c1) =>
+        public static GenericComparer<Color> ColorComparer = new GenericComparer<Color>((c0, c1) =>
         {
             // Two non-ByBlock, non-ByLayer colours with the same red, green and blue count as
             // equal, whatever their colour method.
@@ -49,7 +49,7 @@ namespace TELNELIX.Configuration.TypeConversion
 
         private static GenericExpressionParser<Color> _colorExParser = new GenericExpressionParser<Color>(
             operandStr => { Color val; return Tuple.Create(ColorConverter.TryParse(operandStr, out val), val); },
-            CoolorComparer,
+            ColorComparer,
             _isByACI,
             (lowerBound, upperBound) => _isByACI(lowerBound) && _isByACI(upperBound) && lowerBound.ColorIndex < upperBound.ColorIndex
             );

@@ -15,12 +15,12 @@ namespace TELNELIX.Configuration.TypeConversion
         {
             { "Zero", MlineJustification.Zero }, { "Bottom", MlineJustification.Bottom }, { "Top", MlineJustification.Top }
         };
-        private static readonly Dictionary<MlineJustification, string> _inversejustificationsMap = _justificationsMap.ToDictionary(kvp => kvp.Value, kvp => kvp.Key);
+        private static readonly Dictionary<MlineJustification, string> _inverseJustificationsMap = _justificationsMap.ToDictionary(kvp => kvp.Value, kvp => kvp.Key);
 
         /// <summary>
         /// Uses the full map and allows empty cells.
         /// </summary>
-        protected MlineJustificationConverter() : base(in _justificationsMap, in _inversejustificationsMap, true) { }
+        protected MlineJustificationConverter() : base(in _justificationsMap, in _inverseJustificationsMap, true) { }
         /// <summary>
         /// Restricts accepted names to allowedValues; an empty or null collection keeps all of
         /// them.

@@ -52,10 +52,10 @@ namespace TELNELIX.Configuration.TypeConversion
                 return null;
             }
 
-            ILogicalExpression<MlineJustification> expScale = null;
-            if (_mlineJustificationExParser.TryParse(text, out expScale))
+            ILogicalExpression<MlineJustification> mlineJustificationEx = null;
+            if (_mlineJustificationExParser.TryParse(text, out mlineJustificationEx))
             {
-                return expScale;
+                return mlineJustificationEx;
             }
 
             throw new TypeConverterException(this, memberMapData, text, row.Context);

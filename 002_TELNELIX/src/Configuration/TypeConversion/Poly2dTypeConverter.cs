@@ -20,12 +20,12 @@ namespace TELNELIX.Configuration.TypeConversion
         {
             { "None", Poly2dType.SimplePoly }, { "Curve fit", Poly2dType.FitCurvePoly }, { "Quadratic", Poly2dType.QuadSplinePoly }, { "Cubic", Poly2dType.CubicSplinePoly }
         };
-        private static readonly Dictionary<Poly2dType, string> _inversepoly2dTypesMap = _poly2dTypesMap.ToDictionary(kvp => kvp.Value, kvp => kvp.Key);
+        private static readonly Dictionary<Poly2dType, string> _inversePoly2dTypesMap = _poly2dTypesMap.ToDictionary(kvp => kvp.Value, kvp => kvp.Key);
 
         /// <summary>
         /// Uses the full map and allows empty cells.
         /// </summary>
-        protected Poly2dTypeConverter() : base(in _poly2dTypesMap, in _inversepoly2dTypesMap, true) { }
+        protected Poly2dTypeConverter() : base(in _poly2dTypesMap, in _inversePoly2dTypesMap, true) { }
 
         public Poly2dTypeConverter(ICollection<Poly2dType> allowedValues, bool nullAllowed) : base(in _poly2dTypesMap, allowedValues, nullAllowed) { }
 
