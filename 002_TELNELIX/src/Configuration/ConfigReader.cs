@@ -264,7 +264,7 @@ namespace TELNELIX.Configuration
                 // All other exceptions are shown to the user and logged.
                 if (!(ex is ReaderException && ex.Message.StartsWith("No members are mapped for type")))
                 {
-                    AcadUtils.PrintErrorAndLogException(ed.Document, $"Klaida skaitant konfigūracijos failą \"{filePath}\"", ConfigReader<TConfig, TRecord, TConfigValidator>._logger, ex);
+                    AcadUtils.PrintErrorAndLogException(ed.Document, $"Klaida skaitant konfigūracijos failą \"{filePath}\"", _logger, ex);
                 }
             }
             finally

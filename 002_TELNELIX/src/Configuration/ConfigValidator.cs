@@ -15,9 +15,6 @@ namespace TELNELIX.Configuration
     /// </summary>
     public abstract class ConfigValidator<TConfig, TRecord> where TConfig : Config
     {
-        /// <summary>
-        /// The '"' entry appears twice in different spellings; the set keeps it once.
-        /// </summary>
         protected static readonly HashSet<char> _invalidLayerNameChars = new HashSet<char>
         {
             '<',
@@ -25,7 +22,6 @@ namespace TELNELIX.Configuration
             '/',
             '\\',
             '"',
-            '\"',
             ':',
             ';',
             '?',
@@ -86,8 +82,7 @@ namespace TELNELIX.Configuration
             .ToList();
 
             var duplicates = selected.
-                    Where(gr => gr.Count > 1)
-                .Select(gr => gr);
+                    Where(gr => gr.Count > 1);
 
             foreach (var duplicate in duplicates)
             {

@@ -182,7 +182,7 @@ namespace TELNELIX.Configuration
                 {
                     // Built only to test the regex; an invalid [..] group throws and becomes an
                     // error instead.
-                    var altRegex = new Regex(altCompiled);                   
+                    new Regex(altCompiled);                   
 
                     alternativePatterns.Add(altCompiled);
 

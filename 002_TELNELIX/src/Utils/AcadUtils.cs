@@ -427,8 +427,7 @@ namespace TELNELIX.Utils
             ptMin = new Point3d(ptMin.X - (dx * scl2), ptMin.Y - (dy * scl2), 0);
             ptMax = new Point3d(ptMax.X + (dx * scl2), ptMax.Y + (dy * scl2), 0);
 
-            var newbox = new Extents3d(ptMin, ptMax);
-            return newbox;
+            return new Extents3d(ptMin, ptMax);
         }
 
         public static Extents3d? TryGetExtents(this Entity ent)

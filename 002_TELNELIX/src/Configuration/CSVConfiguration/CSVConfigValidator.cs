@@ -246,9 +246,9 @@ namespace TELNELIX.Configuration.CSVConfiguration
         {
             // Relies on headers having been lower-cased by PrepareHeaderForMatch, so the column is
             // found by the key "nr".
-            if (context.NamedIndexes.ContainsKey("nr"))
+            if (context.NamedIndexes.ContainsKey(RecordAtRow.IdColumnName))
             {
-                int? colIndex = context.NamedIndexes["nr"].FirstOrDefault();
+                int? colIndex = context.NamedIndexes[RecordAtRow.IdColumnName].FirstOrDefault();
                 int recordId;
                 // Nullable is used so that FirstOrDefault returns null when there are no indexes
                 // rather than 0, which would wrongly point at the first column.

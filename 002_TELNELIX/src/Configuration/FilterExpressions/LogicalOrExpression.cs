@@ -46,9 +46,7 @@ namespace TELNELIX.Configuration.FilterExpressions
 
         public string Serialize(Func<T, string> operandSerializer)
         {
-            // string.Join never returns null, so the empty string is only ever reached when there
-            // are no alternatives.
-            return string.Join("|", _operandExpressions.Select(ex => ex.Serialize(operandSerializer))) ?? "";
+            return string.Join("|", _operandExpressions.Select(ex => ex.Serialize(operandSerializer)));
         }
 
         public class LogicalOrExpressionParser : CompositeLogicalExpressionParser<ILogicalExpression<T>, T>
@@ -74,11 +72,7 @@ namespace TELNELIX.Configuration.FilterExpressions
                 // below still counts only non-empty pieces.
                 var splittedExStr = exStr.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                 var parsedOpExpressions = splittedExStr
-                    .Select(opExStr =>
-                    {
-                        bool opParsed_;
-                        return base.Parse(opExStr, out opParsed_);
-                    })
+                    .Select(opExStr => base.Parse(opExStr, out _))
                     .Where(opEx => opEx != null).ToList();
 
                 // Example: "1|x|3" splits into 3 pieces but only 2 parse, so the whole expression

@@ -25,13 +25,13 @@ namespace TELNELIX.Configuration.TypeConversion
         /// Without an inverse map, reading works but any conversion back to text throws
         /// NotImplementedException.
         /// </summary>
-        public MappedValuesConverter(in Dictionary<string, T> map, bool nullAllowed)
+        public MappedValuesConverter(Dictionary<string, T> map, bool nullAllowed)
         {
             _map = map;
             _nullAllowed = nullAllowed;
         }
 
-        public MappedValuesConverter(in Dictionary<string, T> map, in Dictionary<T, string> inverseMap, bool nullAllowed)
+        public MappedValuesConverter(Dictionary<string, T> map, Dictionary<T, string> inverseMap, bool nullAllowed)
         {
             _map = map;
             _inverseMap = inverseMap;
@@ -42,7 +42,7 @@ namespace TELNELIX.Configuration.TypeConversion
         /// An empty or null allowedValues keeps every entry. The filtered map keeps the source
         /// map's key comparer, so a case-insensitive lookup still applies.
         /// </summary>
-        public MappedValuesConverter(in Dictionary<string, T> map, ICollection<T> allowedValues, bool nullAllowed)
+        public MappedValuesConverter(Dictionary<string, T> map, ICollection<T> allowedValues, bool nullAllowed)
         {
             var allAllowed = allowedValues == null || !allowedValues.Any();
             _map = map.Where(kvp =>

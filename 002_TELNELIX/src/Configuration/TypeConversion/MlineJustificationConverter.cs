@@ -20,12 +20,12 @@ namespace TELNELIX.Configuration.TypeConversion
         /// <summary>
         /// Uses the full map and allows empty cells.
         /// </summary>
-        protected MlineJustificationConverter() : base(in _justificationsMap, in _inverseJustificationsMap, true) { }
+        protected MlineJustificationConverter() : base(_justificationsMap, _inverseJustificationsMap, true) { }
         /// <summary>
         /// Restricts accepted names to allowedValues; an empty or null collection keeps all of
         /// them.
         /// </summary>
-        public MlineJustificationConverter(ICollection<MlineJustification> allowedValues, bool nullAllowed) : base(in _justificationsMap, allowedValues, nullAllowed) { }
+        public MlineJustificationConverter(ICollection<MlineJustification> allowedValues, bool nullAllowed) : base(_justificationsMap, allowedValues, nullAllowed) { }
     }
 
     /// <summary>

@@ -25,9 +25,9 @@ namespace TELNELIX.Configuration.TypeConversion
         /// <summary>
         /// Uses the full map and allows empty cells.
         /// </summary>
-        protected Poly2dTypeConverter() : base(in _poly2dTypesMap, in _inversePoly2dTypesMap, true) { }
+        protected Poly2dTypeConverter() : base(_poly2dTypesMap, _inversePoly2dTypesMap, true) { }
 
-        public Poly2dTypeConverter(ICollection<Poly2dType> allowedValues, bool nullAllowed) : base(in _poly2dTypesMap, allowedValues, nullAllowed) { }
+        public Poly2dTypeConverter(ICollection<Poly2dType> allowedValues, bool nullAllowed) : base(_poly2dTypesMap, allowedValues, nullAllowed) { }
 
         /// <summary>
         /// Instance is declared after the static maps, so those maps are already set when it is
