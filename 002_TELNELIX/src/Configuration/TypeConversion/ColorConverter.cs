@@ -43,9 +43,9 @@ namespace TELNELIX.Configuration.TypeConversion
             }
             // ByBlock and ByLayer colours are also written as their index, so reading them back
             // gives a ByAci colour with that index.
-            if (col.ColorMethod == Autodesk.AutoCAD.Colors.ColorMethod.ByAci ||
-                col.ColorMethod == Autodesk.AutoCAD.Colors.ColorMethod.ByBlock ||
-                col.ColorMethod == Autodesk.AutoCAD.Colors.ColorMethod.ByLayer)
+            if (col.ColorMethod == ColorMethod.ByAci ||
+                col.ColorMethod == ColorMethod.ByBlock ||
+                col.ColorMethod == ColorMethod.ByLayer)
             {
                 return col.ColorIndex.ToString();
             }

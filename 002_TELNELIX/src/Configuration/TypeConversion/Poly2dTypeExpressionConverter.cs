@@ -14,7 +14,7 @@ namespace TELNELIX.Configuration.TypeConversion
   public class Poly2dTypeExpressionConverter : ITypeConverter
   {
     private Poly2dTypeConverter _poly2dTypeParser;
-    private FilterExpressions.GenericExpressionParser<Poly2dType> _poly2dTypeExParser;
+    private GenericExpressionParser<Poly2dType> _poly2dTypeExParser;
     public static Utils.GenericComparer<Poly2dType> Poly2dTypeComparer
       = new Utils.GenericComparer<Poly2dType>(
         (t0, t1) => t0.CompareTo(t1));
@@ -22,7 +22,7 @@ namespace TELNELIX.Configuration.TypeConversion
     {
       _poly2dTypeParser = new Poly2dTypeConverter(allowedValues, false);
       // The range validators always return false, so range syntax is rejected for smoothing types.
-      _poly2dTypeExParser = new FilterExpressions.GenericExpressionParser<Poly2dType>(
+      _poly2dTypeExParser = new GenericExpressionParser<Poly2dType>(
         operandStr =>
         {
           var parsingSucceded = _poly2dTypeParser.TryParse(operandStr, out var result);
@@ -43,7 +43,7 @@ namespace TELNELIX.Configuration.TypeConversion
       {
         return null;
       }
-      FilterExpressions.ILogicalExpression<Poly2dType> ex = null;
+      ILogicalExpression<Poly2dType> ex = null;
       if (_poly2dTypeExParser.TryParse(text, out ex))
       {
         return ex;
@@ -54,7 +54,7 @@ namespace TELNELIX.Configuration.TypeConversion
     /// Expects an ILogicalExpression&lt;Poly2dType&gt;; any other object type throws on the cast.
     /// </summary>
     public string ConvertToString(object value, IWriterRow row, MemberMapData memberMapData)
-      => FilterExpressions.GenericExpressionParser<Poly2dType>.SerializeExpression(
-        (FilterExpressions.ILogicalExpression<Poly2dType>)value, t => _poly2dTypeParser.ConvertToString(t));
+      => GenericExpressionParser<Poly2dType>.SerializeExpression(
+        (ILogicalExpression<Poly2dType>)value, t => _poly2dTypeParser.ConvertToString(t));
   }
 }
